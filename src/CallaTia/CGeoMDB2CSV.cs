@@ -425,6 +425,9 @@ namespace CallaTia
         /// </summary>
         private void CopyBitmapTo24Bit(string SourceBitmap, string DestinationBitmap)
         {
+            // System.Drawing hands the path on to native code, which takes no backslash on Mono.
+            SourceBitmap = SourceBitmap.Replace('\\', Path.DirectorySeparatorChar);
+            DestinationBitmap = DestinationBitmap.Replace('\\', Path.DirectorySeparatorChar);
             try
             {
                 Bitmap Source = new Bitmap(SourceBitmap);
@@ -450,9 +453,10 @@ namespace CallaTia
         {
             string mPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 
-            // UNC paths and drive-letter paths are kept as they are. Any other path is taken as
-            // relative to the directory holding the executable, not the working directory.
-            if (Path.StartsWith("\\\\") || Path.IndexOf(':') == 1) return Path + "\\";
+            // UNC paths, drive-letter paths and paths rooted at '/' are kept as they are. Any other
+            // path is taken as relative to the directory holding the executable, not the working
+            // directory.
+            if (Path.StartsWith("\\\\") || Path.IndexOf(':') == 1 || Path.StartsWith("/")) return Path + "\\";
             return mPath + "\\" + Path + "\\";
         }
 

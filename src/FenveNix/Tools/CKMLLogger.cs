@@ -57,8 +57,9 @@ namespace FenveNix.Tools {
       }
 
       /// <summary>
-      /// Closes the document from the finalizer. The file is opened again in append mode instead of
-      /// using m_KMLLogFileWriter, and every exception is swallowed because an exception leaving a
+      /// Closes the document from the finalizer. m_KMLLogFile is closed first, since the file can't
+      /// be opened again while it is open, and the file is then opened again in append mode instead
+      /// of using m_KMLLogFileWriter. Every exception is swallowed because an exception leaving a
       /// finalizer ends the process. If creating the file failed in the constructor, this still
       /// appends the closing tags to m_LogFile when that path can be opened.
       /// </summary>
@@ -69,6 +70,8 @@ namespace FenveNix.Tools {
             FileStream KMLLogFile = null;
             try
             {
+               // Every placemark was flushed, so closing loses nothing.
+               if (m_KMLLogFile != null) m_KMLLogFile.Close();
                // Append mode puts the closing tags after the last placemark already flushed to
                // disk. Opening in any other mode would overwrite the markers.
                KMLLogFile = new FileStream(m_LogFile, FileMode.Append, FileAccess.Write);
