@@ -461,12 +461,13 @@ namespace CallaTia
         }
 
         /// <summary>
-        /// Quotes an argument only when it contains a space or a quote. It doubles the backslashes
-        /// in front of each quote and at the end, so "a b\" is passed as "a b\\".
+        /// Quotes an argument only when it contains a space, a quote or a backslash; Mono drops a
+        /// backslash outside quotes. It doubles the backslashes in front of each quote and at the
+        /// end, so "a b\" is passed as "a b\\".
         /// </summary>
         private static string MakeParamLineStr(string Parameter)
         {
-            if (Parameter.IndexOf(' ') == -1 && Parameter.IndexOf('"') == -1) return Parameter;
+            if (Parameter.IndexOf(' ') == -1 && Parameter.IndexOf('"') == -1 && Parameter.IndexOf('\\') == -1) return Parameter;
             string Escaped = Regex.Replace(Parameter, @"(\\*)""", @"$1$1\""");
             Escaped = Regex.Replace(Escaped, @"(\\+)$", "$1$1");
             return "\"" + Escaped + "\"";
