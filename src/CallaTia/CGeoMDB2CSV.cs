@@ -62,6 +62,10 @@ namespace CallaTia
         /// </summary>
         public ReturnCodes ExportCSVFile(string AddrLayerDirectory, string DatabasePassword, string CSVDirectory, string CSVFilename, string OutputBitmapDir, string OutputBitmapPrefix, int LogLevel)
         {
+            OleDbConnection cn = null;
+            OleDbDataReader References = null;
+            OleDbDataReader CSVData = null;
+            StreamWriter sw_CSV = null;
             try
             {
                 // connect to Adresslayer geo*.mdb
@@ -79,7 +83,6 @@ namespace CallaTia
                 }
                 
                 string GeoDBFile = Path.GetFileName(Files[0]);
-                OleDbConnection cn = null;
                 try
                 {
                     cn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + AddrLayerDirectory + "\\" + GeoDBFile + (DatabasePassword.Length > 0 ? ";Persist Security Info=True;Jet OLEDB:Database Password=" + DatabasePassword
@@ -96,7 +99,7 @@ namespace CallaTia
                 // get references
                 string sql = "SELECT * FROM _References";
                 OleDbCommand cmd = new OleDbCommand(sql, cn);
-                OleDbDataReader References = cmd.ExecuteReader();
+                References = cmd.ExecuteReader();
                 // Only the first _References row is read. It maps each logical field name to an
                 // _Indexdata column name for every record that follows.
                 References.Read();
@@ -141,7 +144,7 @@ namespace CallaTia
                 // Any old .poi file is removed so a run never appends to earlier output.
                 if (File.Exists(Filename)) File.Delete(Filename);
                 FileStream fs_CSV = new FileStream(Filename, FileMode.Create);
-                StreamWriter sw_CSV = new StreamWriter(fs_CSV, enc);
+                sw_CSV = new StreamWriter(fs_CSV, enc);
 
                 CKMLLogger Log = null;
                 string logpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
@@ -153,7 +156,7 @@ namespace CallaTia
                 // export data records
                 sql = "SELECT * FROM _Indexdata";
                 OleDbCommand rec = new OleDbCommand(sql, cn);
-                OleDbDataReader CSVData = rec.ExecuteReader();
+                CSVData = rec.ExecuteReader();
                 string Line;
                 while (CSVData.Read())
                 {
@@ -260,6 +263,14 @@ namespace CallaTia
                 CLoggingHelper.WriteLine(CLoggingHelper.eLogLevel.llError, e.StackTrace );
                 m_ErrorCount++;
                 return ReturnCodes.e_Unknown;
+            }
+            finally
+            {
+                // Every way out releases the output file and the database.
+                if (CSVData != null) CSVData.Close();
+                if (References != null) References.Close();
+                if (sw_CSV != null) sw_CSV.Close();
+                if (cn != null) cn.Close();
             }
         }
 
@@ -442,6 +453,8 @@ namespace CallaTia
                 }
 
                 Dest.Save(DestinationBitmap, System.Drawing.Imaging.ImageFormat.Bmp);
+                Source.Dispose();
+                Dest.Dispose();
             }
             catch
             {

@@ -39,6 +39,13 @@ namespace System.Data.OleDb
             if (!File.Exists(m_DataSource) || OleDbCommand.RunMdbTool("mdb-ver", m_DataSource, null, out Output) != 0)
                 throw new InvalidOperationException("Could not open " + m_DataSource + " as a Jet database");
         }
+
+        /// <summary>
+        /// Holds nothing open: each query is a run of mdb-sql of its own.
+        /// </summary>
+        public void Close()
+        {
+        }
     }
 
     public class OleDbCommand

@@ -83,8 +83,11 @@ namespace CallaTia.Tests
 
             XNamespace Kml = "http://earth.google.com/kml/2.2";
             XDocument Overview = XDocument.Load(Run.In("tns", "Sample.kml"));
+            // Each placemark's StyleMap leads to its normal Style, and every id is unique.
+            Func<XName, string, XElement> ById = (Name, Url) => Overview.Descendants(Name).Single(e => "#" + (string)e.Attribute("id") == Url);
             string[] Icons = Overview.Descendants(Kml + "Placemark")
-                .Select(p => Overview.Descendants(Kml + "Style").First(s => "#" + (string)s.Attribute("id") == p.Element(Kml + "styleUrl").Value))
+                .Select(p => ById(Kml + "StyleMap", p.Element(Kml + "styleUrl").Value))
+                .Select(m => ById(Kml + "Style", m.Element(Kml + "Pair").Element(Kml + "styleUrl").Value))
                 .Select(s => s.Descendants(Kml + "href").Single().Value).ToArray();
             Assert.Equal(new string[] { BitmapDir + "/sight.bmp", BitmapDir + "/harbour.bmp", BitmapDir + "/Sample.bmp" }, Icons);
         }

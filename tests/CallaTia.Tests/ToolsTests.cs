@@ -37,6 +37,8 @@ namespace CallaTia.Tests
             Assert.Equal(0, CGeoCalc.GeodezCrowFlightDistance(8.4, 49.0, 8.4, 49.0));
             // One degree along a meridian is R * pi / 180.
             Assert.Equal(111194.9, CGeoCalc.GeodezCrowFlightDistance(8.4, 49.0, 8.4, 50.0), 1);
+            // Points less than a centimetre apart, whose cosine rounds above 1.
+            Assert.Equal(0, CGeoCalc.GeodezCrowFlightDistance(8.4, 47.4, 8.4000001, 47.4), 1);
         }
 
         [Fact]
@@ -45,8 +47,26 @@ namespace CallaTia.Tests
             Assert.Equal(49.38267, CGeoCalc.GPSPosToGeodez("N", "4922.9604"), 5);
             Assert.Equal(-49.38267, CGeoCalc.GPSPosToGeodez("S", "4922.9604"), 5);
             Assert.Equal(-8.375, CGeoCalc.GPSPosToGeodez("W", 822.5), 5);
+            Assert.Equal(49.5, CGeoCalc.GPSPosToGeodez("N", 4930.0), 5);
+            Assert.Equal(0.125, CGeoCalc.GPSPosToGeodez("N", 7.5), 5);
             Assert.Equal(12.5, CGeoCalc.StringToDouble("12.5"));
             Assert.Equal(-1, CGeoCalc.StringToDouble("twelve"));
+
+            // English texts with German number formats: '.' is a group separator there.
+            CultureInfo Culture = Thread.CurrentThread.CurrentCulture;
+            CultureInfo UICulture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.Equal(49.38267, CGeoCalc.GPSPosToGeodez("N", "4922.9604"), 5);
+                Assert.Equal(12.5, CGeoCalc.StringToDouble("12.5"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = Culture;
+                Thread.CurrentThread.CurrentUICulture = UICulture;
+            }
         }
 
         [Fact]
@@ -80,7 +100,8 @@ namespace CallaTia.Tests
             Assert.Equal(4, Placemarks.Length);
             Assert.Contains("<styleUrl>#msn_target_copy2</styleUrl>", Placemarks[1]);
             Assert.Contains("<href>C:/icons/a.bmp</href>", Placemarks[1]);
-            Assert.Contains("<Style id=\"Style0\">", Placemarks[1]);
+            Assert.Contains("<StyleMap id=\"Style0\">", Placemarks[1]);
+            Assert.Contains("<Style id=\"sn_Style0\">", Placemarks[1]);
             Assert.Contains("<styleUrl>#Style0</styleUrl>", Placemarks[2]);
             Assert.Contains("<href>C:/icons/b.bmp</href>", Placemarks[2]);
             Assert.Contains("<styleUrl>#Style1</styleUrl>", Placemarks[3]);
@@ -96,6 +117,21 @@ namespace CallaTia.Tests
             Kml.AddPlaceMark(CKMLLogger.eLoggingType.LTGPSPosition, "Here", "", 8.25, 49.5);
             Kml.AddPlaceMark("C:\\icons\\a.bmp", "A", "", 8.25, 49.5);
             Kml.AddPlaceMark("C:\\icons\\b.bmp", "B", "", 8.25, 49.5);
+        }
+
+        [Fact]
+        public void LogDirectoryFallsBackToTheDefaultWhenItCantBeCreated()
+        {
+            string Logs = Path.GetDirectoryName(typeof(CLoggingHelper).Assembly.Location) + @"\Logs";
+            File.Create(Logs).Close();
+            try
+            {
+                Assert.Equal("default", CLoggingHelper.LogDirectory("default"));
+            }
+            finally
+            {
+                File.Delete(Logs);
+            }
         }
 
         [Fact]

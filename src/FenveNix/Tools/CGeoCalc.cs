@@ -24,7 +24,8 @@ namespace FenveNix.Tools
             double radLong2 = Math.PI * lon2 / 180;
 
             // Spherical law of cosines; the result is in meters because the radius is.
-            double Distance = MERCATOR_R * Math.Acos(Math.Sin(radLat1) * Math.Sin(radLat2) + Math.Cos(radLat1) * Math.Cos(radLat2) * Math.Cos(radLong2 - radLong1));
+            // Very close points can round the argument slightly above 1, so it is held at 1.
+            double Distance = MERCATOR_R * Math.Acos(Math.Min(1.0, Math.Sin(radLat1) * Math.Sin(radLat2) + Math.Cos(radLat1) * Math.Cos(radLat2) * Math.Cos(radLong2 - radLong1)));
 
             return Distance;
         }
@@ -55,15 +56,16 @@ namespace FenveNix.Tools
         public static double GPSPosToGeodez(string nesw, double coordinate)
         {
             // The current culture may print ',' as the separator, which the string overload does
-            // not look for.
-            return GPSPosToGeodez(nesw, coordinate.ToString().Replace(',', '.'));
+            // not look for. The format gives the string overload the '.' and the two minute digits
+            // before it that it needs, also for whole numbers and values below 10.
+            return GPSPosToGeodez(nesw, coordinate.ToString("00.0##########").Replace(',', '.'));
         }
 
         public static double StringToDouble(string Value)
         {
             try
             {
-                System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.CurrentUICulture;
+                System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.CurrentCulture;
                 System.Globalization.NumberFormatInfo format = (System.Globalization.NumberFormatInfo)provider.NumberFormat.Clone();
                 if (format.NumberDecimalSeparator != ".")
                     Value = Value.Replace(".", format.NumberDecimalSeparator);
@@ -92,7 +94,7 @@ namespace FenveNix.Tools
             sAfter = sAfter.Remove(0, sBefore.Length);
             try
             {
-                System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.CurrentUICulture;
+                System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.CurrentCulture;
                 System.Globalization.NumberFormatInfo format = (System.Globalization.NumberFormatInfo)provider.NumberFormat.Clone();
                 if (sAfter.Length > 0)
                 {

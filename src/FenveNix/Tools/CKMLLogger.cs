@@ -98,7 +98,7 @@ namespace FenveNix.Tools {
                // The folder must be closed before the footer so that Folder nests inside Document.
                EndFolder(KMLLogFileWriter);
                WriteFooter(KMLLogFileWriter);
-               KMLLogFileWriter.Flush();
+               KMLLogFileWriter.Close();
             }
          }
          catch
@@ -156,26 +156,27 @@ namespace FenveNix.Tools {
       }
 
       /// <summary>
-      /// Writes a StyleMap and its Style under the given id, pointing at a caller-supplied icon
-      /// image. This is called only from inside the locked AddPlaceMark overload. Monitor is
-      /// re-entrant, so the nested Enter on the same thread does not block.
+      /// Writes a StyleMap under the given id and its normal and highlight Styles under the ids
+      /// "sn_" and "sh_" + StyleName, pointing at a caller-supplied icon image. This is called only
+      /// from inside the locked AddPlaceMark overload. Monitor is re-entrant, so the nested Enter
+      /// on the same thread does not block.
       /// </summary>
       private void AddStyle(string StyleName, string ImageFilename) {
          Monitor.Enter(this);
          try {
             if (m_KMLLogFileWriter != null) {
-               // The normal and highlight entries both point to StyleName.
+               // The normal and highlight entries point to the two Styles below.
                m_KMLLogFileWriter.Write("\t<StyleMap id=\"" + StyleName + "\">\n");
                m_KMLLogFileWriter.Write("\t\t<Pair>\n");
                m_KMLLogFileWriter.Write("\t\t\t<key>normal</key>\n");
-               m_KMLLogFileWriter.Write("\t\t\t<styleUrl>#" + StyleName + "</styleUrl>\n");
+               m_KMLLogFileWriter.Write("\t\t\t<styleUrl>#sn_" + StyleName + "</styleUrl>\n");
                m_KMLLogFileWriter.Write("\t\t</Pair>\n");
                m_KMLLogFileWriter.Write("\t\t<Pair>\n");
                m_KMLLogFileWriter.Write("\t\t\t<key>highlight</key>\n");
-               m_KMLLogFileWriter.Write("\t\t\t<styleUrl>#" + StyleName + "</styleUrl>\n");
+               m_KMLLogFileWriter.Write("\t\t\t<styleUrl>#sh_" + StyleName + "</styleUrl>\n");
                m_KMLLogFileWriter.Write("\t\t</Pair>\n");
                m_KMLLogFileWriter.Write("\t</StyleMap>\n");
-               m_KMLLogFileWriter.Write("\t<Style id=\"" + StyleName + "\">\n");
+               m_KMLLogFileWriter.Write("\t<Style id=\"sn_" + StyleName + "\">\n");
                m_KMLLogFileWriter.Write("\t\t<IconStyle>\n");
                m_KMLLogFileWriter.Write("\t\t\t<scale>1.1</scale>\n");
                m_KMLLogFileWriter.Write("\t\t\t<Icon>\n");
@@ -187,7 +188,7 @@ namespace FenveNix.Tools {
                m_KMLLogFileWriter.Write("\t\t<ListStyle>\n");
                m_KMLLogFileWriter.Write("\t\t</ListStyle>\n");
                m_KMLLogFileWriter.Write("\t</Style>\n");
-               m_KMLLogFileWriter.Write("\t<Style id=\"" + StyleName + "\">\n");
+               m_KMLLogFileWriter.Write("\t<Style id=\"sh_" + StyleName + "\">\n");
                m_KMLLogFileWriter.Write("\t\t<IconStyle>\n");
                m_KMLLogFileWriter.Write("\t\t\t<scale>1.3</scale>\n");
                m_KMLLogFileWriter.Write("\t\t\t<Icon>\n");

@@ -62,7 +62,8 @@ namespace FenveNix.Tools
         }
 
         /// <summary>
-        /// Creates if not existing a log directory beside the running assembly and returns its path
+        /// Creates if not existing a log directory beside the running assembly and returns its path,
+        /// or DefaultDirectory when it can't be created
         /// </summary>
         public static string LogDirectory(string DefaultDirectory)
         {
@@ -74,7 +75,7 @@ namespace FenveNix.Tools
                 Directory.CreateDirectory(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Logs");
             }
             catch
-            { }
+            { return _LogDirectory; }
 
             return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Logs";
         }
