@@ -147,7 +147,6 @@ namespace CallaTia
                 sw_CSV = new StreamWriter(fs_CSV, enc);
 
                 CKMLLogger Log = null;
-                string logpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 
                 // A KML overview is built only at verbosity 2. Log stays null at other levels, so
                 // the AddPlaceMark call below has to keep the same guard.
@@ -161,10 +160,8 @@ namespace CallaTia
                 while (CSVData.Read())
                 {
                     // calculate WGS84 coordinates
-                    string temp = CSVData["X"].ToString();
-                    int mX = Convert.ToInt32(temp);
-                    temp = CSVData["Y"].ToString();
-                    int mY = Convert.ToInt32(temp);
+                    int mX = Convert.ToInt32(CSVData["X"].ToString());
+                    int mY = Convert.ToInt32(CSVData["Y"].ToString());
 
                     double lon = 0;
                     double lat = 0;
@@ -177,7 +174,7 @@ namespace CallaTia
                     // Commas inside field values become spaces, so the column layout stays fixed.
                     // Town and TownPart are joined by a space into one column, and Description2
                     // and Description3 likewise.
-                    Line += Line + ExtractDataField("Description1", References, CSVData).Replace(",", " ") + ",";
+                    Line += ExtractDataField("Description1", References, CSVData).Replace(",", " ") + ",";
                     Line += ExtractDataField("Street", References, CSVData).Replace(",", " ") + ",";
                     Line += "" + ",";
                     Line += ExtractDataField("PostalCode", References, CSVData).Replace(",", " ") + ",";

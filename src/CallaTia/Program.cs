@@ -113,16 +113,14 @@ namespace CallaTia
             CGeoMDB2CSV Export = new CGeoMDB2CSV();
             Console.WriteLine("");
 
-            CGeoMDB2CSV.ReturnCodes Result;
-            Result = Export.ExportCSVFile(in_DataDir, in_DatabasePassword, out_PoiDir, LogfileName,  out_BitmapDir, out_BitmapPrefix, LogLevel);
+            CGeoMDB2CSV.ReturnCodes Result = Export.ExportCSVFile(in_DataDir, in_DatabasePassword, out_PoiDir, LogfileName,  out_BitmapDir, out_BitmapPrefix, LogLevel);
             // The importer runs only after a successful export, because it reads the .poi file and
             // bitmaps written there. Any failed export ends with exit code 2.
             if (Result == CGeoMDB2CSV.ReturnCodes.s_OK)
             {
-                    int PoiImporterReturns = Export.CallPOIImporter(out_PoiDir, LogfileName, out_BitmapDir, out_PoiDir, out_PoiFile, out_BitmapDir, in_Format, ContinentalCode, LogPath, LogLevel);
                     // The importer's exit code is passed straight through. It can also be -1 or -2
                     // if the importer could not be started or was not found.
-                    ReturnCode = PoiImporterReturns;
+                    ReturnCode = Export.CallPOIImporter(out_PoiDir, LogfileName, out_BitmapDir, out_PoiDir, out_PoiFile, out_BitmapDir, in_Format, ContinentalCode, LogPath, LogLevel);
             }
             else
             {

@@ -48,8 +48,8 @@ namespace FenveNix.Tools
         public static bool MercatorToGeodez(Int64 X, Int64 Y, ref double Longitude, ref double Latitude)
         {
             Longitude = (180 / Math.PI / MERCATOR_R) * X;
-            // 1.0 forces floating division; this inverts to 2·atan(e^(Y/R)) − 90°.
-            Latitude = 360 * ((Math.Atan(Math.Exp(1.0 * Y / MERCATOR_R)) / Math.PI) - 0.25);
+            // This inverts to 2·atan(e^(Y/R)) − 90°.
+            Latitude = 360 * ((Math.Atan(Math.Exp(Y / MERCATOR_R)) / Math.PI) - 0.25);
             return true;
         }
 
@@ -90,8 +90,7 @@ namespace FenveNix.Tools
             // degrees, so "4922.9604" splits into 49 and 22.9604; the text needs a '.' with at
             // least two characters before it.
             sBefore = coordinate.Substring(0, coordinate.IndexOf('.') - 2);
-            sAfter = coordinate;
-            sAfter = sAfter.Remove(0, sBefore.Length);
+            sAfter = coordinate.Remove(0, sBefore.Length);
             try
             {
                 System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.CurrentCulture;
