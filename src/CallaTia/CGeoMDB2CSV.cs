@@ -375,7 +375,7 @@ namespace CallaTia
         {
             try
             {
-                string OPMxmlpath = "";
+                string ImageFile = "";
                 // Get name of the bitmap file for this record from filterdefinition table
                 string sql = "SELECT * FROM _Filterdefinitions WHERE Filtername='Standard' AND Part=2";
                 OleDbCommand fd = new OleDbCommand(sql, con);
@@ -404,9 +404,9 @@ namespace CallaTia
                         // of 10 to 20, the value 9 therefore falls outside the range.
                         if (((Value != "NOT_USED") && ((LowBound != "") || (HighBound != "")) && ((Value.CompareTo(LowBound) < 0) || (Value.CompareTo(HighBound) > 0))) == false)
                         {
-                            OPMxmlpath = filterdefinitions["IMAGEFILE"].ToString();
+                            ImageFile = filterdefinitions["IMAGEFILE"].ToString();
                             filterdefinitions.Close();
-                            return OPMxmlpath;
+                            return ImageFile;
                         }
 
                     }
@@ -414,7 +414,7 @@ namespace CallaTia
 
                 filterdefinitions.Close();
 
-                return OPMxmlpath;
+                return ImageFile;
             }
             catch (Exception e)
             {
@@ -461,13 +461,13 @@ namespace CallaTia
 
         private string PathToAbsolutePath(string Path)
         {
-            string mPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
+            string ExecutableDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 
             // UNC paths, drive-letter paths and paths rooted at '/' are kept as they are. Any other
             // path is taken as relative to the directory holding the executable, not the working
             // directory.
             if (Path.StartsWith("\\\\") || Path.IndexOf(':') == 1 || Path.StartsWith("/")) return Path + "\\";
-            return mPath + "\\" + Path + "\\";
+            return ExecutableDirectory + "\\" + Path + "\\";
         }
 
         /// <summary>
