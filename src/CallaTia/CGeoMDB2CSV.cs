@@ -174,44 +174,44 @@ namespace CallaTia
                     // Commas inside field values become spaces, so the column layout stays fixed.
                     // Town and TownPart are joined by a space into one column, and Description2
                     // and Description3 likewise.
-                    Line += ExtractDataField("Description1", References, CSVData).Replace(",", " ") + ",";
-                    Line += ExtractDataField("Street", References, CSVData).Replace(",", " ") + ",";
-                    Line += "" + ",";
-                    Line += ExtractDataField("PostalCode", References, CSVData).Replace(",", " ") + ",";
-                    Line += ExtractDataField("Town", References, CSVData).Replace(",", " ") + " ";
-                    Line += ExtractDataField("TownPart", References, CSVData).Replace(",", " ") + ",";
-                    Line += "0" + ",";
-                    Line += "0" + ",";
+                    Line += ExtractDataField("Description1", References, CSVData).Replace(CSVSEPARATOR, " ") + CSVSEPARATOR;
+                    Line += ExtractDataField("Street", References, CSVData).Replace(CSVSEPARATOR, " ") + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += ExtractDataField("PostalCode", References, CSVData).Replace(CSVSEPARATOR, " ") + CSVSEPARATOR;
+                    Line += ExtractDataField("Town", References, CSVData).Replace(CSVSEPARATOR, " ") + " ";
+                    Line += ExtractDataField("TownPart", References, CSVData).Replace(CSVSEPARATOR, " ") + CSVSEPARATOR;
+                    Line += "0" + CSVSEPARATOR;
+                    Line += "0" + CSVSEPARATOR;
                     // Coordinates are written in units of 1e-5 degree and rounded to the nearest
                     // value. For example, a longitude of 8.123456 is written as 812346.
-                    Line += Convert.ToInt32(lon*100000).ToString() + ",";
-                    Line += Convert.ToInt32(lat*100000).ToString() + ",";
-                    Line += ExtractDataField("ID", References, CSVData).Replace(",", " ") + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += ExtractDataField("Description2", References, CSVData).Replace(",", " ") + " ";
-                    Line += ExtractDataField("Description3", References, CSVData).Replace(",", " ") + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
-                    Line += "" + ",";
+                    Line += Convert.ToInt32(lon*100000).ToString() + CSVSEPARATOR;
+                    Line += Convert.ToInt32(lat*100000).ToString() + CSVSEPARATOR;
+                    Line += ExtractDataField("ID", References, CSVData).Replace(CSVSEPARATOR, " ") + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += ExtractDataField("Description2", References, CSVData).Replace(CSVSEPARATOR, " ") + " ";
+                    Line += ExtractDataField("Description3", References, CSVData).Replace(CSVSEPARATOR, " ") + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
+                    Line += "" + CSVSEPARATOR;
 
                     string Bitmap = GetBitmapByFilterDefinition(cn, CSVData);
                     // An empty filter result falls back to the default icon named after the output
